@@ -235,11 +235,10 @@ public class FrameSampler
         {
             // 時間の算出
             float rate = 0.0f;
-            if (currFrame >= 0 && currFrame < studio.samplingCount - 1)
+            if (currFrame > 0 && currFrame < studio.samplingCount)
             {
-                // Frames 0..samplingCount-2 map evenly onto 0..1. The last frame falls through
-                // with rate 0 and samples time 0 again. With samplingCount 5, frames 0-3 get rates
-                // 0, 0.25, 0.5 and 0.75, and frame 4 gets 0.
+                // Frames 0..samplingCount-1 map evenly onto 0..1; frame 0, and a single frame,
+                // keep rate 0. With samplingCount 5 the rates are 0, 0.25, 0.5, 0.75 and 1.
                 rate = (float)currFrame / (float)(studio.samplingCount - 1);
             }
             currTime = studio.targetModel.targetAnimClip.length * rate;
