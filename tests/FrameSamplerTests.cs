@@ -20,8 +20,51 @@ public class FrameSamplerTests : StudioScene
         Assert.Equal(0, first.GetPixel(2, 2).a);
         Assert.Equal(0, last.GetPixel(last.width - 3, last.height - 3).a);
         Assert.Equal(1, last.GetPixel(last.width / 2, last.height / 2).a, 3);
-        Assert.Contains(0, studio.recommendedFrames);
-        Assert.Contains(4, studio.recommendedFrames);
+        // The smallest frame and the largest, each once.
+        Assert.Equal(new[] { 0, 4 }, studio.recommendedFrames);
         Assert.Equal(studio.recommendedFrames, studio.selectedFrames);
+    }
+
+    [Fact]
+    public void ASingleFrameSamplesTimeZero()
+    {
+        DrawGizmos();
+        StudioUtility.ApplyFrontView(studio);
+        studio.samplingCount = 1;
+
+        Sample();
+
+        Assert.Equal(0f, Assert.Single(studio.smpDataList).time);
+    }
+
+    [Fact]
+    public void AStudioWithoutAModelEndsAtOnce()
+    {
+        studio.targetModel = null;
+
+        Assert.Equal(1, Sample());
+        Assert.Empty(studio.smpDataList);
+    }
+
+    [Fact]
+    public void QuarterViewMovesTheTilesAwayWhileCapturingAndBack()
+    {
+        GameObject dia = Make("DiaTile"), hex = Make("HexTile");
+        dia.AddComponent<MeshRenderer>().localBounds = new Bounds(new Vector3(), new Vector3(2, 0.01f, 2));
+        hex.AddComponent<MeshRenderer>();
+        DrawGizmos();
+        studio.viewType = SpriteBakingStudio.ViewType.Quarter;
+        StudioUtility.ApplyQuarterView(studio);
+        FrameSampler sampler = FrameSampler.GetInstance();
+        sampler.SampleFrames(studio);
+
+        sampler.UpdateState();
+        AssertNear(new Vector3(10000, 10000, 10000), dia.transform.position);
+        AssertNear(new Vector3(10000, 10000, 10000), hex.transform.position);
+
+        Sample();
+        Vector3 back = dia.transform.position;
+        AssertNear(new Vector3(0, back.y, 0), back);
+        Assert.True(back.y < model.RealBottom.y);
     }
 }

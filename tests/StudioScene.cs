@@ -36,7 +36,7 @@ public class StudioScene : IDisposable
         studio.samplingCount = 5;
         studio.gridRatio = new Vector2(2, 1);
         studio.adjustCameraSize = true;
-        studio.adjustTightness = 0.6f;
+        studio.adjustTightness = 0.4f;
     }
 
     protected GameObject Make(string name)
@@ -66,6 +66,11 @@ public class StudioScene : IDisposable
         }
         Assert.False(sampler.IsSamplingNow());
         return ended;
+    }
+
+    protected static void AssertNear(Vector3 expected, Vector3 actual)
+    {
+        Assert.True((expected - actual).magnitude < 1e-3f, "expected " + (expected.x, expected.y, expected.z) + ", got " + (actual.x, actual.y, actual.z));
     }
 
     public void Dispose()

@@ -28,7 +28,7 @@ namespace UnityEngine
         internal float length { get { return keys.Length > 0 ? keys[keys.Length - 1].time : 0; } }
 
         /// <summary>Linear between the keys, held at the first and last values past the ends.</summary>
-        public float Evaluate(float time)
+        internal float Evaluate(float time)
         {
             if (keys.Length == 0)
             {
