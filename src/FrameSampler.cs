@@ -299,6 +299,8 @@ public class FrameSampler
 
             // 黒背景と白背景でキャプチャーした画像から透過テクスチャを抽出
             var texAlpha = StudioUtility.ExtractTexture(texBlack, texWhite, resolutionX, resolutionY);
+            Object.DestroyImmediate(texBlack);
+            Object.DestroyImmediate(texWhite);
 
             // サンプリングテクスチャの作成
             var sampling = new SpriteBakingStudio.SamplingData();
@@ -387,6 +389,7 @@ public class FrameSampler
             StudioUtility.UpdateModel(studio.targetModel, studio.updaters, 0, 0.0f);
 
             // RenderTexture の設定を解除する
+            RenderTexture renderTex = studio.targetCamera.targetTexture;
             studio.targetCamera.targetTexture = null;
 
             // カメラの背景色を元に戻す
@@ -394,6 +397,7 @@ public class FrameSampler
 
             // RenderTexture の設定を解除する
             RenderTexture.active = null;
+            Object.DestroyImmediate(renderTex);
 
             // トリミングを実行
             TrimAll();
@@ -536,7 +540,9 @@ public class FrameSampler
                 }
 
                 // スケーリング
+                Object.DestroyImmediate(sampling.tex);
                 sampling.tex = ScaleTexture(trimTex, trimResolutionX, trimResolutionY);
+                Object.DestroyImmediate(trimTex);
             }
         }
         catch (System.NullReferenceException e)

@@ -10,6 +10,7 @@ public class FrameSamplerTests : StudioScene
         DrawGizmos();
         studio.viewType = SpriteBakingStudio.ViewType.Front;
         StudioUtility.ApplyFrontView(studio);
+        int textures = Resources.FindObjectsOfTypeAll<Texture2D>().Length;
 
         Assert.Equal(1, Sample());
 
@@ -23,6 +24,8 @@ public class FrameSamplerTests : StudioScene
         // The smallest frame and the largest, each once.
         Assert.Equal(new[] { 0, 4 }, studio.recommendedFrames);
         Assert.Equal(studio.recommendedFrames, studio.selectedFrames);
+        // Only the sampled frames' textures are left alive.
+        Assert.Equal(textures + 5, Resources.FindObjectsOfTypeAll<Texture2D>().Length);
     }
 
     [Fact]
