@@ -311,25 +311,25 @@ public class FrameSampler
             studio.smpDataList.Add(sampling);
 
             // 各画像から境界を算出
-            int btm, r, t, l;
-            StudioUtility.CalcTextureBound(texAlpha, out btm, out r, out t, out l);
+            int left, right, bottom, top;
+            StudioUtility.CalcTextureBound(texAlpha, out left, out right, out bottom, out top);
 
             // トリミング計算
-            StudioUtility.CalcTrimXY(studio, pivotX, pivotY, resolutionX, resolutionY, btm, r, t, l, ref trimSttX, ref trimEndX, ref trimSttY, ref trimEndY);
+            StudioUtility.CalcTrimXY(studio, pivotX, pivotY, resolutionX, resolutionY, left, right, bottom, top, ref trimSttX, ref trimEndX, ref trimSttY, ref trimEndY);
 
             // サイズと位置で最小・最大フレームの算出
-            int spriteWidth = r - btm + 1;
-            int spriteHeight = l - t + 1;
+            int spriteWidth = right - left + 1;
+            int spriteHeight = top - bottom + 1;
             GetMinFrame(ref minWidth, spriteWidth);
             GetMaxFrame(ref maxWidth, spriteWidth);
             GetMinFrame(ref minHeight, spriteHeight);
             GetMaxFrame(ref maxHeight, spriteHeight);
-            // These track where the sprite sits on screen, not its size. The min uses btm/t, and
-            // the max uses r/l.
-            GetMinFrame(ref minX, btm);
-            GetMaxFrame(ref maxX, r);
-            GetMinFrame(ref minY, t);
-            GetMaxFrame(ref maxY, l);
+            // These track where the sprite sits on screen, not its size. The min uses left/bottom,
+            // and the max uses right/top.
+            GetMinFrame(ref minX, left);
+            GetMaxFrame(ref maxX, right);
+            GetMinFrame(ref minY, bottom);
+            GetMaxFrame(ref maxY, top);
             // Model-space extents give a third set of candidates that is independent of the
             // camera.
             Bounds localBounds = studio.targetModel.GetLocalBounds();
