@@ -556,12 +556,12 @@ public class FrameSampler
     }
 
     // テクスチャのスケーリング
-    private Texture2D ScaleTexture(Texture2D source, int destWidth, int desetHeight)
+    private Texture2D ScaleTexture(Texture2D source, int destWidth, int destHeight)
     {
-        Texture2D scaledTex = new Texture2D(destWidth, desetHeight, source.format, true);
+        Texture2D scaledTex = new Texture2D(destWidth, destHeight, source.format, true);
         Color[] pixels = scaledTex.GetPixels(0);
         float xFactor = 1.0f / (float)destWidth;
-        float yFactor = 1.0f / (float)desetHeight;
+        float yFactor = 1.0f / (float)destHeight;
         for (int i = 0; i < pixels.Length; i++)
         {
             // The sample index i is split into column i % destWidth and row i / destWidth, each

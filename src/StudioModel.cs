@@ -122,10 +122,10 @@ public class StudioModel : MonoBehaviour
 	
 			//original forward vector
 			Gizmos.color = Color.yellow;
-			float forwardLenth = GetBounds().size.magnitude;
-			Vector3 oriForLineEnd = transform.position + transform.forward * forwardLenth;
+			float forwardLength = GetBounds().size.magnitude;
+			Vector3 oriForLineEnd = transform.position + transform.forward * forwardLength;
 			Gizmos.DrawLine(transform.position, oriForLineEnd);
-			float tmpLen = forwardLenth / 10f;
+			float tmpLen = forwardLength / 10f;
 			Vector3 oriForTmpPoint = oriForLineEnd + (-transform.forward) * tmpLen;
 			Vector3 oriForTmpPointRi = oriForTmpPoint + transform.right * tmpLen;
 			Vector3 oriForTmpPointLe = oriForTmpPoint + (-transform.right) * tmpLen;
@@ -159,7 +159,7 @@ public class StudioModel : MonoBehaviour
 
 			//real forward direction
 			Gizmos.color = Color.magenta;
-			Vector3 endPoint = RealCenter + RealForward * forwardLenth;
+			Vector3 endPoint = RealCenter + RealForward * forwardLength;
 			Gizmos.DrawLine(RealCenter, endPoint);
 			Vector3 tmpPoint = endPoint + (-RealForward) * tmpLen;
 			Vector3 tmpPointRi = tmpPoint + RealRight * tmpLen;
