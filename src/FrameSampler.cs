@@ -239,7 +239,7 @@ public class FrameSampler
             {
                 // Frames 0..samplingCount-1 map evenly onto 0..1; frame 0, and a single frame,
                 // keep rate 0. With samplingCount 5 the rates are 0, 0.25, 0.5, 0.75 and 1.
-                rate = (float)currFrame / (float)(studio.samplingCount - 1);
+                rate = (float)currFrame / (studio.samplingCount - 1);
             }
             currTime = studio.targetModel.targetAnimClip.length * rate;
 
@@ -275,7 +275,7 @@ public class FrameSampler
         try
         {
             // キャプチャー
-            var rect = new Rect(0.0f, 0.0f, (float)resolutionX, (float)resolutionY);
+            var rect = new Rect(0.0f, 0.0f, resolutionX, resolutionY);
 
             // 黒背景でキャプチャー
             studio.targetCamera.backgroundColor = Color.black;
@@ -289,7 +289,6 @@ public class FrameSampler
             texBlack.Apply();
 
             // 白背景でキャプチャー
-            rect = new Rect(0.0f, 0.0f, (float)resolutionX, (float)resolutionY);
             studio.targetCamera.backgroundColor = Color.white;
             studio.targetCamera.Render();
             RenderTexture.active = studio.targetCamera.targetTexture;
@@ -560,8 +559,8 @@ public class FrameSampler
     {
         Texture2D scaledTex = new Texture2D(destWidth, destHeight, source.format, true);
         Color[] pixels = scaledTex.GetPixels(0);
-        float xFactor = 1.0f / (float)destWidth;
-        float yFactor = 1.0f / (float)destHeight;
+        float xFactor = 1.0f / destWidth;
+        float yFactor = 1.0f / destHeight;
         for (int i = 0; i < pixels.Length; i++)
         {
             // The sample index i is split into column i % destWidth and row i / destWidth, each

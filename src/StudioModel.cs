@@ -97,20 +97,14 @@ public class StudioModel : MonoBehaviour
 			if (pivot == Pivot.Center)
 			{
 				RealCenter = transform.position;
-				float tmpX = transform.position.x;
 				// A model 2 high centred at y = 1 gets its bottom at y = 0; x and z stay at the
 				// pivot.
-				float tmpY = transform.position.y - GetBounds().size.y / 2;
-				float tmpZ = transform.position.z;
-				RealBottom = new Vector3(tmpX, tmpY, tmpZ);
+				RealBottom = new Vector3(transform.position.x, transform.position.y - GetBounds().size.y / 2, transform.position.z);
 			}
 			else if (pivot == Pivot.Bottom)
 			{
 				RealBottom = transform.position;
-				float tmpX = transform.position.x;
-				float tmpY = transform.position.y + GetBounds().size.y / 2;
-				float tmpZ = transform.position.z;
-				RealCenter = new Vector3(tmpX, tmpY, tmpZ);
+				RealCenter = new Vector3(transform.position.x, transform.position.y + GetBounds().size.y / 2, transform.position.z);
 			}
 			
 			//magenta indicates real center
